@@ -40,6 +40,11 @@ namespace SizeGenerator
             var start = int.Parse(args[1]);
             var end = int.Parse(args[2]);
             var interval = int.Parse(args[3]);
+            if (interval <= 0)
+            {
+                Console.Error.WriteLine("Interval must be greater than zero: " + args[3]);
+                return;
+            }
             // Start and end may be given in either order; the range is inclusive at both ends.
             if (start > end)
             {
@@ -60,8 +65,7 @@ namespace SizeGenerator
 					var originalWidth = fullImage.Width;
 					var originalHeight = fullImage.Height;
 					// Width is a float so ratio keeps fractions; each copy's height is truncated,
-					// e.g. 1000x750 source at width 300 gives 225. A zero interval never advances,
-					// and a negative one never passes end.
+					// e.g. 1000x750 source at width 300 gives 225.
 					for (float width = start; width <= end; width += interval)
 					{
 						Image img = null;
@@ -70,11 +74,13 @@ namespace SizeGenerator
 						try
 						{
 							// The source is reloaded per width; fullImage only supplies dimensions
-							// and pixel format.
+							// and pixel format, which is full colour for an indexed source, as
+							// Graphics cannot draw on an indexed bitmap.
 							img = Image.FromFile(fileName);
 							var ratio = width/originalWidth;
 							var height = (int) (originalHeight*ratio);
-							bmp = new Bitmap((int) width, height, fullImage.PixelFormat);
+							bmp = new Bitmap((int) width, height, (fullImage.PixelFormat & PixelFormat.Indexed) != 0
+								? PixelFormat.Format32bppArgb : fullImage.PixelFormat);
 							gfx = Graphics.FromImage(bmp);
 							gfx.SmoothingMode = SmoothingMode.AntiAlias;
 							gfx.InterpolationMode = InterpolationMode.HighQualityBicubic;
@@ -121,6 +127,8 @@ namespace SizeGenerator
 			var ext = Path.GetExtension(mask).ToLower().Replace(".", "");
 			if (ext.Equals("jpg") || ext.Equals("jpeg"))
 				return ImageFormat.Jpeg;
+			if (ext.Equals("tif"))
+				return ImageFormat.Tiff;
 
 			// Any other extension is matched case-insensitively against ImageFormat's static
 			// properties, so "png" resolves to ImageFormat.Png; no match returns null.

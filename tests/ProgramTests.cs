@@ -68,6 +68,13 @@ namespace SizeGenerator.Tests
                 Assert.Equal(new Size(300, 225), image.Size);
                 Assert.Equal(ImageFormat.Png, image.RawFormat);
             }
+
+            var gif = Path.Combine(dir, "source.gif");
+            using (var image = Image.FromFile(source))
+                image.Save(gif, ImageFormat.Gif);
+            Run(gif, "100", "100", "100", "gif{res}.png");
+            using (var image = Image.FromFile(Path.Combine(dir, "gif100.png")))
+                Assert.Equal(new Size(100, 75), image.Size);
         }
 
         public static readonly object[][] Formats =
